@@ -65,7 +65,7 @@ namespace ScreenMark
         public bool 显示第二行 = false;
         public bool 安全口令 = false;
         public double 旋转度 = 0d;
-        private FontFamily FontFamily = new("Arial");
+        public FontFamily FontFamily = new("Arial");
         public bool isShow = false;
         public bool ispl = false;
 
@@ -259,9 +259,9 @@ namespace ScreenMark
                 {
                     if (System.IO.File.Exists(ScreenMark.APPInterface.本地配置路径))
                     {
+                        logo = await OpenCSH();
                         if (提示设置字符串(logo))
                         {
-                            logo = await OpenCSH();
                         }
                         logo = "无";
                     }
@@ -808,6 +808,7 @@ namespace ScreenMark
                                 Text = 水印,
                                 FontSize = 大小,
                                 FontWeight = FontWeights.Bold,
+                                FontFamily = FontFamily,
                                 Foreground = new SolidColorBrush(textColor),
                                 Opacity = 透明度,
                                 RenderTransformOrigin = new Point(0.5, 0.5),

@@ -162,7 +162,7 @@ namespace ScreenMark
             PMXSlider.Maximum = W;
             LoadFonts();
             选择图片按钮.IsEnabled = false;
-            背景选项.SelectedIndex = 0; // 默认颜色背景
+            背景选项.SelectedIndex = 0; // 默认图片背景
 
             // 检查配置文件
             bool isFirstRun = !File.Exists(ScreenMark.APPInterface.本地配置路径);
@@ -265,7 +265,7 @@ namespace ScreenMark
                 return;
             }
             背景选项.IsEnabled = true; // 启用背景选项
-            背景选项.SelectedIndex = 0; // 默认选择纯色背景
+            背景选项.SelectedIndex = 0; // 默认选择图片背景
             选择背景图片按钮.IsEnabled = true; // 启用背景图片选择
             背景颜色选择器.IsEnabled = false; // 禁用纯色选择器
 
@@ -891,7 +891,7 @@ namespace ScreenMark
             {
                 // 保存当前配置并强制重启
                 var fontColor = GetForegroundColorString(SampleTextBlock.Foreground);
-                var backgroundColor = GetForegroundColorString(背景颜色选择.Foreground);
+                var backgroundColor = GetForegroundColorString(背景颜色T.Foreground);
                 string selectedFont = FontComboBox.SelectedItem?.ToString();
 
                 // 防止空值保存
@@ -1066,7 +1066,7 @@ namespace ScreenMark
             {
                 var fontColor = GetForegroundColorString(SampleTextBlock.Foreground);
                 var selectedFont = FontComboBox.SelectedItem?.ToString();
-                var backgroundColor = GetForegroundColorString(背景颜色选择.Foreground);
+                var backgroundColor = GetForegroundColorString(背景颜色T.Foreground);
 
                 if (string.IsNullOrEmpty(selectedFont)) return;
 
@@ -1170,7 +1170,6 @@ namespace ScreenMark
                     }
                     PMYSlider.Maximum = screenHeight;
                     PMXSlider.Maximum = screenWidth;
-                    LoadFonts();
 
                     FontSizeSlider.Value = config.FontSize;
                     D = config.FontSize;
@@ -1238,6 +1237,7 @@ namespace ScreenMark
                         {
                             var bgColor = (Color)ColorConverter.ConvertFromString(backgroundColor);
                             BJColor = bgColor; // 更新实例变量
+                            背景颜色选择.SelectedColor = bgColor;
                             背景颜色T.Foreground = new System.Windows.Media.SolidColorBrush(bgColor);
                             背景颜色选择.Background = new System.Windows.Media.SolidColorBrush(bgColor);
                         }
@@ -1704,6 +1704,8 @@ namespace ScreenMark
 
         private void srkTextBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
+            // 水印文字（IP、MAC、用户名跟在 '_' 之后）
+            simpleTXT = srkTextBox.Text.Split('_')[0];
         }
 
         private void 显示隐藏桌面图标_Checked(object sender, RoutedEventArgs e)

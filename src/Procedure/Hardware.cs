@@ -40,9 +40,7 @@ namespace ScreenMark.Procedure
             // An absent "post" counts as 0. It must equal APPInterface.post exactly for the
             // licence to match.
             int post = 授权信息["post"] != null ? Convert.ToInt32(授权信息["post"]) : 0;
-            // When the licence carries no tool name, the current software name is used, so that
-            // part of the check always passes.
-            string ToolName = 授权信息["ToolName"] as string ?? APPInterface.软件名称;
+            string ToolName = 授权信息["ToolName"] as string ?? "未知工具";
        
             // 获取硬件序列号
             string serialNumber = hardware.DEdecode(hardware.GetTheSerialNumber()) ?? "未知";

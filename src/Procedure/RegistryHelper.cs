@@ -28,12 +28,12 @@ namespace ScreenMark.Procedure
             {
                 if (regKey != null)
                 {
-                    // If the key exists but the value is missing, this returns an empty string.
-                    return regKey.GetValue(key, "").ToString();
+                    // If the key exists but the value is missing, this returns null.
+                    return regKey.GetValue(key)?.ToString();
                 }
             }
-            // Null here means the whole key is absent, which is a different result from a missing
-            // value under an existing key.
+            // Null here means the whole key is absent, the same result as a missing value under an
+            // existing key.
             return null;
         }
 

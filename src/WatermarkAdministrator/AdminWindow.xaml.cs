@@ -31,6 +31,18 @@ public partial class AdminWindow : Window
         public int bottomHeight;
     }
 
+    public const int DWMWA_USE_IMMERSIVE_DARK_MODE = 20;
+
+    public enum DwmWindowAttribute
+    {
+        DWMWA_WINDOW_CORNER_PREFERENCE = 33
+    }
+
+    public enum DWM_WINDOW_CORNER_PREFERENCE
+    {
+        DWMWCP_ROUND = 2
+    }
+
     [DllImport("dwmapi.dll")]
     public static extern int DwmExtendFrameIntoClientArea(
         IntPtr hWnd,
