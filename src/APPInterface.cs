@@ -83,7 +83,7 @@ namespace ScreenMark
         {
             bool isNetwork = false;
 
-            Ping ping = new Ping();
+            using Ping ping = new Ping();
             PingReply info = null;
             try
             {
@@ -236,7 +236,7 @@ namespace ScreenMark
                     var sscontent = new FormUrlEncodedContent(formData);
 
                     // 发送 POST 请求
-                    HttpResponseMessage response = await client.PostAsync("http://" + 官方_API接口 + 登录接口, sscontent);
+                    HttpResponseMessage response = await client.PostAsync("https://" + 官方_API接口 + 登录接口, sscontent);
                     response.EnsureSuccessStatusCode(); // 状态码不是 2xx 时抛异常
 
                     // 获取响应内容
@@ -363,7 +363,7 @@ namespace ScreenMark
             {
                 var root = JsonConvert.DeserializeObject<UpdateHistoryRoot>(json);
                 var latest = root.update_documents
-                    .OrderByDescending(u => new Version(u.Version)) // 语义化版本排序
+                    .OrderByDescending(u => new Version(u.Version.Contains('.') ? u.Version : u.Version + ".0")) // 语义化版本排序（单个数字如维护标记 "0" 补为 "0.0"）
                     .FirstOrDefault();
                 return latest;
             }
@@ -403,7 +403,7 @@ namespace ScreenMark
             catch (Exception ex)
             {
                 Debug.WriteLine($"版本比较出错: {ex.Message}");
-                return true; // 保守处理，解析失败仍提示更新
+                return false; // 没有版本号（如空的版本历史）时不提示更新
             }
         }
 

@@ -539,13 +539,13 @@ namespace ScreenMark
                 // 计算新的位置
                 if (x)
                 {
-                    currentX = CalculateNewPosition(currentX, ref directionX, speed, screenWidth - WatermarkText.ActualWidth, 0);
+                    currentX = CalculateNewPosition(currentX, ref directionX, speed, screenWidth - Math.Max(WatermarkText.ActualWidth, WatermarkImage.ActualWidth), 0); // 文字与图片水印只有一个可见，另一个尺寸为 0
                     Canvas.SetLeft(WatermarkText, currentX);
                     Canvas.SetLeft(WatermarkImage, currentX);
                 }
                 if (y)
                 {
-                    currentY = CalculateNewPosition(currentY, ref directionY, speed, screenHeight - WatermarkText.ActualHeight, 0);
+                    currentY = CalculateNewPosition(currentY, ref directionY, speed, screenHeight - Math.Max(WatermarkText.ActualHeight, WatermarkImage.ActualHeight), 0); // 文字与图片水印只有一个可见，另一个尺寸为 0
                     Canvas.SetTop(WatermarkText, currentY);
                     Canvas.SetTop(WatermarkImage, currentY);
                 }

@@ -43,7 +43,7 @@ namespace ScreenMark
         private string primaryIp; // 存储 IP 地址
         private string simpleUsername; // 存储用户名
         private string simpleTXT = "捷键“Ctrl+Shift+o”设置水印"; // 存储水印文字
-        private string fankjl = "";
+        private string fankjl;
 
         public set()
         {
@@ -916,6 +916,8 @@ namespace ScreenMark
                     TextColor = fontColor,
                     ShowPcUsername = 显示PC用户名.IsChecked ?? false,
                     PasswordConfiguration = 全口令配置.IsChecked ?? false,
+                    ShowIP = 显示IP.IsChecked ?? false,
+                    ShowMC = 显示MC地址.IsChecked ?? false,
                     UseImageWatermark = 使用图片水印.IsChecked ?? false,
                     ImageWatermarkPath = 图片水印路径,
                     UseBackground = 使用背景.IsChecked ?? false,
@@ -1458,7 +1460,7 @@ namespace ScreenMark
             APPInterface APPInterface = new APPInterface();
 
             string apiToken = ScreenMark.APPInterface.官方_Token; // API令牌
-            string 接口 = "http://" + ScreenMark.APPInterface.官方_API接口;
+            string 接口 = "https://" + ScreenMark.APPInterface.官方_API接口;
             if (string.IsNullOrWhiteSpace(平台反馈.Text))
             {
                 提示.Content = "请输入反馈内容";

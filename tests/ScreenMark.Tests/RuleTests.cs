@@ -14,6 +14,7 @@ public class RuleTests
     [InlineData("3.1.3", "3.1.3", false)]
     [InlineData("3.1", "3.1.0", false)]
     [InlineData("v3.2", "3.1.3", true)]
+    [InlineData(null, "3.1.3", false)]
     public void VersionRule(string newVersion, string current, bool expected)
     {
         Assert.Equal(expected, APPInterface.IsNewVersion(newVersion, current));
