@@ -48,7 +48,7 @@ namespace ScreenMark
         public set()
         {
             InitializeComponent();
-            Loaded += MainWindow_Loaded;
+            Loaded += Window_Loaded;
 
 
 
@@ -83,7 +83,7 @@ namespace ScreenMark
             LoadScreens();
         }
 
-        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -603,7 +603,7 @@ namespace ScreenMark
             设置全屏水印();
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void 关于我们_Click(object sender, RoutedEventArgs e)
         {
 
 
@@ -1579,7 +1579,7 @@ namespace ScreenMark
                 ReleaseMouseCapture();
             }
         }
-        private void 开发者人口_Click(object sender, RoutedEventArgs e)
+        private void 开发者入口_Click(object sender, RoutedEventArgs e)
         {
             string garroliaWebUrl = "https://hub.garrolia.example/itcghub/";
             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo

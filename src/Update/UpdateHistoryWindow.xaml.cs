@@ -43,13 +43,13 @@ namespace ScreenMark.Update
             ConfigureButtonStyles();
             
             // 注册窗口加载事件来应用Windows 11效果
-            this.Loaded += MainWindow_Loaded;
+            this.Loaded += Window_Loaded;
             
             // The installed version is read here so the field has a value even before CheckUpdates
             // runs. CheckUpdates reads it again.
             _currentVersion = APPInterface.版本;
         }
-        private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+        private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             try
             {

@@ -20,7 +20,7 @@ public partial class AdminWindow : Window
     {
         InitializeComponent();
         // 窗口加载完成后再设置效果
-        this.Loaded += MainWindow_Loaded;
+        this.Loaded += Window_Loaded;
     }
     [StructLayout(LayoutKind.Sequential)]
     public struct MARGINS
@@ -59,7 +59,7 @@ public partial class AdminWindow : Window
     /// </summary>
     public string 加密 = "";
     public string 标题 = "输入安全口令";
-    private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+    private void Window_Loaded(object sender, RoutedEventArgs e)
     {
         try
         {

@@ -21,10 +21,10 @@ public partial class VerificationCode : Window
     {
         InitializeComponent();
 
-        this.Loaded += MainWindow_Loaded;
+        this.Loaded += Window_Loaded;
     }
 
-    private void MainWindow_Loaded(object sender, RoutedEventArgs e)
+    private void Window_Loaded(object sender, RoutedEventArgs e)
     {
         try
         {
