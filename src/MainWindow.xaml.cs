@@ -48,7 +48,7 @@ namespace ScreenMark
         private bool gmai = false;
         private IKeyboardMouseEvents _hook;
         public SystemTray _systemTray;
-        private DispatcherTimer TimerA;
+        private DispatcherTimer moveTimer;
         private int directionX = 1; //移动方向
         private int directionY = 1;
         public int 阴影软化 = 3;
@@ -56,7 +56,7 @@ namespace ScreenMark
         public double moveDistance = 1.0; //移动距离
         public double speed = 1.0; //移动速度
         public bool isFullscreen = false;
-        public bool x = false, y = false;
+        public bool animateX = false, animateY = false;
         private const int WS_EX_TRANSPARENT = 0x20;
         public string 水印 = "捷键“Ctrl+Shift+o”设置水印";
         public string 颜色 = "#ffffff";
@@ -65,9 +65,9 @@ namespace ScreenMark
         public bool 显示第二行 = false;
         public bool 安全口令 = false;
         public double 旋转度 = 0d;
-        public FontFamily FontFamily = new("Arial");
+        public FontFamily 字体 = new("Arial");
         public bool isShow = false;
-        public bool ispl = false;
+        public bool isAnimating = false;
 
         public MainWindow()
         {
@@ -101,11 +101,11 @@ namespace ScreenMark
             //更新水印
             WatermarkText.Text = "";
             // 设置水印的字体
-            WatermarkText.FontFamily = FontFamily;
-            // 创建计时器A，用于控制文本移动
-            TimerA = new DispatcherTimer();
-            TimerA.Interval = TimeSpan.FromMilliseconds(1000);
-            TimerA.Tick += Timer_TickLeft;
+            WatermarkText.FontFamily = 字体;
+            // 创建计时器，用于控制文本移动
+            moveTimer = new DispatcherTimer();
+            moveTimer.Interval = TimeSpan.FromMilliseconds(1000);
+            moveTimer.Tick += MoveTimer_Tick;
             var screen = Screen.PrimaryScreen;
             this.Width = screen.Bounds.Width;
             this.Height = screen.Bounds.Height;
@@ -182,12 +182,12 @@ namespace ScreenMark
         }
         public void 设置()
         {
-            @set set888 = new @set();
-            set888.MainUI = this;
-            set888.Topmost = true;
-            set888.Show();
-            set888.WindowState = WindowState.Normal; // 确保窗口正常
-            set888.Activate(); // 激活窗口
+            @set settingsWindow = new @set();
+            settingsWindow.MainUI = this;
+            settingsWindow.Topmost = true;
+            settingsWindow.Show();
+            settingsWindow.WindowState = WindowState.Normal; // 确保窗口正常
+            settingsWindow.Activate(); // 激活窗口
         }
         protected override void OnClosed(EventArgs e)
         {
@@ -200,8 +200,8 @@ namespace ScreenMark
         }
         private async void MainWindow_OnLoaded(object sender, RoutedEventArgs e)
         {
-            ScreenMark.APPInterface ig = new APPInterface();
-            ScreenMark.Procedure.Hardware HA = new Procedure.Hardware();
+            ScreenMark.APPInterface appInterface = new APPInterface();
+            ScreenMark.Procedure.Hardware hardware = new Procedure.Hardware();
             string? logo = "";
             e.Handled = false;
             WatermarkText.Text = "";
@@ -239,7 +239,7 @@ namespace ScreenMark
                         logo = await OpenCSH();
                         WatermarkText.Text = logo;
                     }
-                    string? 用户名 = HA.GetTheSerialNumber();
+                    string? 用户名 = hardware.GetTheSerialNumber();
                     if (string.IsNullOrEmpty(用户名))
                     {
                         用户名 = "GARROLIA";
@@ -247,12 +247,12 @@ namespace ScreenMark
                     //实时获取
                     if (提示设置字符串(logo))
                     {
-                        await ig.LoadNewVersion(await ScreenMark.APPInterface.用户登录(用户名, logo));
+                        await appInterface.LoadNewVersion(await ScreenMark.APPInterface.用户登录(用户名, logo));
                     }
                     else
                     {
                         //取第一次
-                        await ig.LoadNewVersion(await ScreenMark.APPInterface.用户登录(用户名, ""));
+                        await appInterface.LoadNewVersion(await ScreenMark.APPInterface.用户登录(用户名, ""));
                     }
                 }
                 else
@@ -369,9 +369,9 @@ namespace ScreenMark
                             // 使用颜色背景
                             object? color = ColorConverter.ConvertFromString(背景颜色ColorString);
 
-                            if (color is Color BJsavedColor)
+                            if (color is Color 背景颜色)
                             {
-                                SetDesktopBackground(solidColor: BJsavedColor);
+                                SetDesktopBackground(solidColor: 背景颜色);
                             }
                         }
                     }
@@ -447,11 +447,11 @@ namespace ScreenMark
                 WatermarkImage.Opacity = config.Opacity;
                 // 初始化移动速度
                 speed = config.AnimationSpeed;
-                x = config.AnimationXEnabled;
-                y = config.AnimationYEnabled;
+                animateX = config.AnimationXEnabled;
+                animateY = config.AnimationYEnabled;
                 // 设置字体
                 WatermarkText.FontFamily = new FontFamily(config.SelectedFont ?? "Segoe UI");
-                FontFamily = WatermarkText.FontFamily; // 保存到全局变量以供其他方法使用
+                字体 = WatermarkText.FontFamily; // 保存到全局变量以供其他方法使用
 
                 // 设置文本颜色
                 颜色 = config.TextColor ?? "#FFFFFFFF"; // 默认为白色          
@@ -459,9 +459,9 @@ namespace ScreenMark
                 {
                     object? color = ColorConverter.ConvertFromString(颜色);
 
-                    if (color is Color manager)
+                    if (color is Color textColor)
                     {
-                        WatermarkText.Foreground = new SolidColorBrush(manager);
+                        WatermarkText.Foreground = new SolidColorBrush(textColor);
                     }
                 }
                 catch
@@ -497,12 +497,12 @@ namespace ScreenMark
                 // 设置全屏模式
                 if (config.FullScreenMode)
                 {
-                    StopAnimation(false);
+                    SetAnimation(false);
                     全屏事件(true); // 调用全屏事件
                 }
-                else if (x || y)
+                else if (animateX || animateY)
                 {
-                    StopAnimation(true); // 非全屏模式，启动动画
+                    SetAnimation(true); // 非全屏模式，启动动画
                 }
                 isShow = true;
                 return 水印;
@@ -527,7 +527,7 @@ namespace ScreenMark
 
             // 不关闭当前窗口，使水印继续显示
         }
-        private void Timer_TickLeft(object sender, EventArgs e)
+        private void MoveTimer_Tick(object sender, EventArgs e)
         {
             try
             {
@@ -537,13 +537,13 @@ namespace ScreenMark
                 int screenWidth = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width;
                 int screenHeight = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height;
                 // 计算新的位置
-                if (x)
+                if (animateX)
                 {
                     currentX = CalculateNewPosition(currentX, ref directionX, speed, screenWidth - Math.Max(WatermarkText.ActualWidth, WatermarkImage.ActualWidth), 0); // 文字与图片水印只有一个可见，另一个尺寸为 0
                     Canvas.SetLeft(WatermarkText, currentX);
                     Canvas.SetLeft(WatermarkImage, currentX);
                 }
-                if (y)
+                if (animateY)
                 {
                     currentY = CalculateNewPosition(currentY, ref directionY, speed, screenHeight - Math.Max(WatermarkText.ActualHeight, WatermarkImage.ActualHeight), 0); // 文字与图片水印只有一个可见，另一个尺寸为 0
                     Canvas.SetTop(WatermarkText, currentY);
@@ -582,18 +582,18 @@ namespace ScreenMark
         {
             speed = newSpeed;
         }
-        public void StopAnimation(bool isan)
+        public void SetAnimation(bool animate)
         {
-            if (ispl == isan)
+            if (isAnimating == animate)
                 return;
-            ispl = isan;
-            if (isan)
+            isAnimating = animate;
+            if (animate)
             {
-                TimerA.Start();
+                moveTimer.Start();
             }
             else
             {
-                TimerA.Stop();
+                moveTimer.Stop();
             }
         }
         /// <summary>
@@ -615,7 +615,7 @@ namespace ScreenMark
                     Text = 水印,
                     FontSize = 大小,
                     FontWeight = FontWeights.Bold,
-                    FontFamily = FontFamily,
+                    FontFamily = 字体,
                     Padding = new Thickness(5) // 添加5px的padding确保文字完全显示
                 };
 
@@ -658,7 +658,7 @@ namespace ScreenMark
                     WatermarkItemsControl.Visibility = Visibility.Visible;
 
                     // 停止文本移动动画
-                    StopAnimation(false);
+                    SetAnimation(false);
 
                     // 获取屏幕尺寸
                     var screen = System.Windows.Forms.Screen.PrimaryScreen;
@@ -698,9 +698,9 @@ namespace ScreenMark
                         RestoreSettingsFromConfig();
 
                         // 如果配置中启用了动画，则启动动画
-                        if (x || y)
+                        if (animateX || animateY)
                         {
-                            StopAnimation(true);
+                            SetAnimation(true);
                         }
                     }
                     else
@@ -808,7 +808,7 @@ namespace ScreenMark
                                 Text = 水印,
                                 FontSize = 大小,
                                 FontWeight = FontWeights.Bold,
-                                FontFamily = FontFamily,
+                                FontFamily = 字体,
                                 Foreground = new SolidColorBrush(textColor),
                                 Opacity = 透明度,
                                 RenderTransformOrigin = new Point(0.5, 0.5),
@@ -840,7 +840,7 @@ namespace ScreenMark
                                 ShadowColor = Colors.Transparent, // 设置为透明，确保阴影不显示
                                 Shadow = 阴影,
                                 ShadowBlur = 阴影软化,
-                                FontFamily = FontFamily
+                                FontFamily = 字体
                             });
                         }
                     }
@@ -959,9 +959,9 @@ namespace ScreenMark
                             // 使用颜色背景
                             object? color = ColorConverter.ConvertFromString(背景颜色ColorString);
 
-                            if (color is Color BJsavedColor)
+                            if (color is Color 背景颜色)
                             {
-                                SetDesktopBackground(solidColor: BJsavedColor);
+                                SetDesktopBackground(solidColor: 背景颜色);
                             }
                         }
                     }
@@ -1028,13 +1028,13 @@ namespace ScreenMark
                 大小 = config.FontSize;
                 透明度 = config.Opacity;
                 颜色 = config.TextColor;
-                FontFamily = new FontFamily(config.SelectedFont ?? "Segoe UI");
+                字体 = new FontFamily(config.SelectedFont ?? "Segoe UI");
                 旋转度 = config.Rotate45Degrees ? 45 : 0;
 
                 // 更新UI
                 WatermarkText.FontSize = 大小;
                 WatermarkText.Opacity = 透明度;
-                WatermarkText.FontFamily = FontFamily;
+                WatermarkText.FontFamily = 字体;
 
                 // 更新图片水印属性
                 图片水印默认宽度 = 大小;
@@ -1062,8 +1062,8 @@ namespace ScreenMark
                 // 更新移动动画参数
                 speed = config.AnimationSpeed;
 
-                x = config.AnimationXEnabled;
-                y = config.AnimationYEnabled;
+                animateX = config.AnimationXEnabled;
+                animateY = config.AnimationYEnabled;
                 显示第二行 = config.ShowPcUsername;
             }
             catch (Exception ex)

@@ -745,7 +745,7 @@ namespace ScreenMark
 
         private void CheckBoxXA_Checked(object sender, RoutedEventArgs e)//X轴
         {
-            MainUI.x = true;
+            MainUI.animateX = true;
             PMXSlider.IsEnabled = false;
             动画播放判断();
             if (gmai)
@@ -759,7 +759,7 @@ namespace ScreenMark
 
         private void CheckBoxY_Checked(object sender, RoutedEventArgs e)//Y轴
         {
-            MainUI.y = true;
+            MainUI.animateY = true;
             PMYSlider.IsEnabled = false;
             动画播放判断();
             if (gmai)
@@ -772,7 +772,7 @@ namespace ScreenMark
 
         private void CheckBoxY_Unchecked(object sender, RoutedEventArgs e)
         {
-            MainUI.y = false;
+            MainUI.animateY = false;
             PMYSlider.IsEnabled = true;
             动画播放判断();
 
@@ -780,20 +780,20 @@ namespace ScreenMark
 
         private void CheckBoxXA_Unchecked(object sender, RoutedEventArgs e)
         {
-            MainUI.x = false;
+            MainUI.animateX = false;
             PMXSlider.IsEnabled = true;
             动画播放判断();
         }
 
         private void 动画播放判断()
         {
-            if (MainUI.x || MainUI.y)
+            if (MainUI.animateX || MainUI.animateY)
             {
-                MainUI.StopAnimation(true);
+                MainUI.SetAnimation(true);
             }
             else
             {
-                MainUI.StopAnimation(false);
+                MainUI.SetAnimation(false);
             }
         }
 
@@ -863,11 +863,11 @@ namespace ScreenMark
                 恢复UI();
 
 
-                MainUI.StopAnimation(false);
+                MainUI.SetAnimation(false);
                 MainUI.水印 = 显示PC用户名.IsChecked.Value ? srkTextBox.Text + "-" + WindowsIdentity.GetCurrent().Name.Split('\\').Last() : srkTextBox.Text;
                 MainUI.大小 = D;
                 MainUI.透明度 = OpacitySlider.Value;
-                MainUI.FontFamily = new System.Windows.Media.FontFamily(selectedFont);
+                MainUI.字体 = new System.Windows.Media.FontFamily(selectedFont);
                 MainUI.颜色 = fontColor;
                 MainUI.旋转度 = CheckBox45.IsChecked.Value ? 45 : 0;
                 MainUI.全屏事件(true);
@@ -1056,7 +1056,7 @@ namespace ScreenMark
                     MainUI.WatermarkText.Foreground = new System.Windows.Media.SolidColorBrush(solidBrush.Color);
                 }
 
-                MainUI.FontFamily = new System.Windows.Media.FontFamily(selectedFont);
+                MainUI.字体 = new System.Windows.Media.FontFamily(selectedFont);
                 MainUI.UpdateWatermarkItems();
                 SaveCurrentConfig(); // 配置保存
             }
