@@ -34,7 +34,7 @@ namespace ScreenMark
         public MainWindow MainUI;
         public string 图片水印路径 = "";
         public string 背景图片水印路径 = "";
-        private double D = 18;
+        private double 大小 = 18;
         public System.Windows.Media.Color BJColor;
         public double 旋转度 = 0;
         public bool gmai = false; // 是否为专业版
@@ -156,10 +156,10 @@ namespace ScreenMark
             选择背景图片按钮.IsEnabled = false;
             提示.Content = "";
 
-            double L = System.Windows.SystemParameters.WorkArea.Height;
-            double W = System.Windows.SystemParameters.WorkArea.Width;
-            PMYSlider.Maximum = L;
-            PMXSlider.Maximum = W;
+            double screenHeight = System.Windows.SystemParameters.WorkArea.Height;
+            double screenWidth = System.Windows.SystemParameters.WorkArea.Width;
+            PMYSlider.Maximum = screenHeight;
+            PMXSlider.Maximum = screenWidth;
             LoadFonts();
             选择图片按钮.IsEnabled = false;
             背景选项.SelectedIndex = 0; // 默认图片背景
@@ -189,12 +189,12 @@ namespace ScreenMark
                 animationSlider.ValueChanged += animationSlider_ValueChanged;
 
 
-                Canvas.SetLeft(MainUI.WatermarkText, L / 2);
-                Canvas.SetTop(MainUI.WatermarkText, W / 2);
-                Canvas.SetLeft(MainUI.WatermarkImage, L / 2);
-                Canvas.SetTop(MainUI.WatermarkImage, W / 2);
-                PMYSlider.Value = L / 2;
-                PMXSlider.Value = W / 2;
+                Canvas.SetLeft(MainUI.WatermarkText, screenHeight / 2);
+                Canvas.SetTop(MainUI.WatermarkText, screenWidth / 2);
+                Canvas.SetLeft(MainUI.WatermarkImage, screenHeight / 2);
+                Canvas.SetTop(MainUI.WatermarkImage, screenWidth / 2);
+                PMYSlider.Value = screenHeight / 2;
+                PMXSlider.Value = screenWidth / 2;
             }
 
             版本检测.Content = "版本：v " + ScreenMark.APPInterface.版本 + " 检测更新";
@@ -631,7 +631,6 @@ namespace ScreenMark
             if ( ScreenMark.APPInterface.网络() == true)
             {
                 Hardware Hardware = new Hardware();
-                APPInterface APPInterface = new APPInterface();
                 string logo = srkTextBox.Text;
 
                 string 用户名 = Hardware.GetTheSerialNumber();
@@ -658,21 +657,21 @@ namespace ScreenMark
 
         private void FontSizeSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            D = FontSizeSlider.Value;
+            大小 = FontSizeSlider.Value;
             if (CheckBoxQP.IsChecked.Value && 使用图片水印.IsChecked.Value)
             {
                 if (FontSizeSlider.Value <= 18)
                 {
-                    D = 18;
+                    大小 = 18;
                 }
             }
 
-            MainUI.图片水印默认宽度 = D;
-            MainUI.图片水印默认高度 = D;
-            MainUI.WatermarkImage.Width = D;
-            MainUI.WatermarkImage.Height = D;
+            MainUI.图片水印默认宽度 = 大小;
+            MainUI.图片水印默认高度 = 大小;
+            MainUI.WatermarkImage.Width = 大小;
+            MainUI.WatermarkImage.Height = 大小;
 
-            MainUI.WatermarkText.FontSize = D;
+            MainUI.WatermarkText.FontSize = 大小;
             设置全屏水印();
         }
 
@@ -699,19 +698,16 @@ namespace ScreenMark
 
         private async void XQ_Click(object sender, RoutedEventArgs e)//用户更新详情
         {
-            APPInterface APPInterface = new APPInterface();
             await SDLoadNewVersion(await ScreenMark.APPInterface.用户登录(key.Text, srkTextBox.Text));
         }
 
         public async Task SDLoadNewVersion(string releaseNotes)
         {
-            APPInterface APPInterface = new APPInterface();
          
             string latestVersion = "";
             try
             {
-                var materialsettingVM = APPInterface.GetLatestVersion(releaseNotes);
-                latestVersion = materialsettingVM.Version;
+                latestVersion = APPInterface.GetLatestVersion(releaseNotes).Version;
                 if (latestVersion == "0")
                 {
                     System.Windows.MessageBox.Show("软件维护！", "维护");
@@ -865,7 +861,7 @@ namespace ScreenMark
 
                 MainUI.SetAnimation(false);
                 MainUI.水印 = 显示PC用户名.IsChecked.Value ? srkTextBox.Text + "-" + WindowsIdentity.GetCurrent().Name.Split('\\').Last() : srkTextBox.Text;
-                MainUI.大小 = D;
+                MainUI.大小 = 大小;
                 MainUI.透明度 = OpacitySlider.Value;
                 MainUI.字体 = new System.Windows.Media.FontFamily(selectedFont);
                 MainUI.颜色 = fontColor;
@@ -903,7 +899,7 @@ namespace ScreenMark
                 var config = new WatermarkConfig
                 {
                     WatermarkText = srkTextBox.Text,
-                    FontSize = (int)D,
+                    FontSize = (int)大小,
                     PositionX = PMXSlider.Value,
                     PositionY = PMYSlider.Value,
                     Opacity = OpacitySlider.Value,
@@ -972,7 +968,7 @@ namespace ScreenMark
             Canvas.SetTop(MainUI.WatermarkImage, 0);
         }
 
-        private void 保存(bool a)
+        private void 保存(bool 最小化)
         {
 
             try
@@ -993,7 +989,7 @@ namespace ScreenMark
                 var config = new WatermarkConfig
                 {
                     WatermarkText = srkTextBox.Text,
-                    FontSize = (int)D,
+                    FontSize = (int)大小,
                     PositionX = PMXSlider.Value,
                     PositionY = PMYSlider.Value,
                     Opacity = OpacitySlider.Value,
@@ -1017,7 +1013,7 @@ namespace ScreenMark
                 };
                 string jsonConfig = JsonConvert.SerializeObject(config, Newtonsoft.Json.Formatting.Indented);
                 ScreenMark.APPInterface.加密保存(jsonConfig, ScreenMark.APPInterface.本地配置路径);
-                if (a == true)
+                if (最小化 == true)
                 {
                     最小化_Click(null, null);
                 }
@@ -1044,7 +1040,7 @@ namespace ScreenMark
                 string newwatermark = 显示PC用户名.IsChecked.Value ? srkTextBox.Text + "-" + username : srkTextBox.Text;
 
                 MainUI.水印 = newwatermark;
-                MainUI.大小 = D;
+                MainUI.大小 = 大小;
                 MainUI.透明度 = OpacitySlider.Value;
                 MainUI.旋转度 = 旋转度;
                 MainUI.阴影 = 显示阴影.IsChecked.Value;
@@ -1075,7 +1071,7 @@ namespace ScreenMark
                 var config = new WatermarkConfig
                 {
                     WatermarkText = srkTextBox.Text,
-                    FontSize = (int)D,
+                    FontSize = (int)大小,
                     PositionX = PMXSlider.Value,
                     PositionY = PMYSlider.Value,
                     Opacity = OpacitySlider.Value,
@@ -1174,7 +1170,7 @@ namespace ScreenMark
                     PMXSlider.Maximum = screenWidth;
 
                     FontSizeSlider.Value = config.FontSize;
-                    D = config.FontSize;
+                    大小 = config.FontSize;
 
                     PMXSlider.Value = config.PositionX;
                     Canvas.SetLeft(MainUI.WatermarkText, config.PositionX);
@@ -1351,7 +1347,7 @@ namespace ScreenMark
             // 设置默认值
             srkTextBox.Text = "快捷键“Ctrl+Shift+o”设置水印";
             FontSizeSlider.Value = 18;
-            D = 18;
+            大小 = 18;
             OpacitySlider.Value = 0.5;
             animationSlider.Value = 10;
             CheckBoxXA.IsChecked = false;
@@ -1444,11 +1440,11 @@ namespace ScreenMark
                 System.Windows.MessageBox.Show("内容太少！");
                 return;
             }
-            var c = new VerificationCode();
-            c.WindowStartupLocation = WindowStartupLocation.CenterScreen;
-            c.set = this;
-            c.Topmost = true;
-            c.Show();
+            var verificationCode = new VerificationCode();
+            verificationCode.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+            verificationCode.set = this;
+            verificationCode.Topmost = true;
+            verificationCode.Show();
 
             
         }
@@ -1457,7 +1453,6 @@ namespace ScreenMark
         public async void 反馈()
         {
             提示.Content = "";
-            APPInterface APPInterface = new APPInterface();
 
             string apiToken = ScreenMark.APPInterface.官方_Token; // API令牌
             string 接口 = "https://" + ScreenMark.APPInterface.官方_API接口;
@@ -1540,7 +1535,6 @@ namespace ScreenMark
             if (ScreenMark.APPInterface.网络() == true)
             {
                 Hardware Hardware = new Hardware();
-                APPInterface APPInterface = new APPInterface();
                 string logo = srkTextBox.Text;
 
                 string 用户名 = Hardware.GetTheSerialNumber();
@@ -1608,12 +1602,12 @@ namespace ScreenMark
             {
                 if (全口令配置.IsChecked.GetValueOrDefault())
                 {
-                    var AdminWindow = new AdminWindow();
-                    AdminWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
-                    AdminWindow.加密 = "解密退出";
-                    AdminWindow.MainUI = MainUI;
-                    AdminWindow.Topmost = true;
-                    AdminWindow.Show();
+                    var adminWindow = new AdminWindow();
+                    adminWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+                    adminWindow.加密 = "解密退出";
+                    adminWindow.MainUI = MainUI;
+                    adminWindow.Topmost = true;
+                    adminWindow.Show();
                     return;
                 }
                 MainUI?._systemTray?.ExitApplication();
@@ -1622,7 +1616,6 @@ namespace ScreenMark
             if (ScreenMark.APPInterface.网络() == true)
             {
                 Hardware Hardware = new Hardware();
-                APPInterface APPInterface = new APPInterface();
                 string logo = srkTextBox.Text;
 
                 string 用户名 = Hardware.GetTheSerialNumber();
@@ -1734,13 +1727,13 @@ namespace ScreenMark
                 return;
 
             }
-            var AdminWindow = new AdminWindow();
-            AdminWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
-            AdminWindow.set = this;
-            AdminWindow.标题 = "输入需要设置的安全口令";
-            AdminWindow.加密 = "加密";
-            AdminWindow.Topmost = true;
-            AdminWindow.Show();
+            var adminWindow = new AdminWindow();
+            adminWindow.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+            adminWindow.set = this;
+            adminWindow.标题 = "输入需要设置的安全口令";
+            adminWindow.加密 = "加密";
+            adminWindow.Topmost = true;
+            adminWindow.Show();
 
         }
         private void 全口令配置_Unchecked(object sender, RoutedEventArgs e)
