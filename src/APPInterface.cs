@@ -233,10 +233,10 @@ namespace ScreenMark
                     };
 
                     // 转换为 URL 编码格式
-                    var sscontent = new FormUrlEncodedContent(formData);
+                    var formContent = new FormUrlEncodedContent(formData);
 
                     // 发送 POST 请求
-                    HttpResponseMessage response = await client.PostAsync("https://" + 官方_API接口 + 登录接口, sscontent);
+                    HttpResponseMessage response = await client.PostAsync("https://" + 官方_API接口 + 登录接口, formContent);
                     response.EnsureSuccessStatusCode(); // 状态码不是 2xx 时抛异常
 
                     // 获取响应内容
@@ -346,12 +346,12 @@ namespace ScreenMark
         }
         public static void 启动更新()
         {
-            ProcessStartInfo startInfoa = new ProcessStartInfo
+            ProcessStartInfo startInfo = new ProcessStartInfo
             {
                 FileName = 更新器,
                 Arguments = arguments
             };
-            Process.Start(startInfoa);
+            Process.Start(startInfo);
             System.Windows.Application.Current.Shutdown();
 
         }
@@ -362,10 +362,9 @@ namespace ScreenMark
             try
             {
                 var root = JsonConvert.DeserializeObject<UpdateHistoryRoot>(json);
-                var latest = root.update_documents
+                return root.update_documents
                     .OrderByDescending(u => new Version(u.Version.Contains('.') ? u.Version : u.Version + ".0")) // 语义化版本排序（单个数字如维护标记 "0" 补为 "0.0"）
                     .FirstOrDefault();
-                return latest;
             }
             catch (Exception ex)
             {

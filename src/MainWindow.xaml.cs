@@ -143,7 +143,7 @@ namespace ScreenMark
         {
             var hwnd = new WindowInteropHelper(this).Handle;
             uint exStyle = GetWindowLong(hwnd, GWL_EXSTYLE);
-            SetWindowLong(hwnd, GWL_EXSTYLE, exStyle | (uint)WS_EX_TRANSPARENT);
+            SetWindowLong(hwnd, GWL_EXSTYLE, exStyle | WS_EX_TRANSPARENT);
         }
         /// <summary>
         /// 快捷键

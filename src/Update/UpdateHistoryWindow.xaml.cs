@@ -406,7 +406,7 @@ namespace ScreenMark.Update
                     };
                     // PerformUpdate catches its own exceptions and shows them in a message box, so
                     // a failure here does not escape the click handler.
-                    updateButton.Click += async (sender, e) => PerformUpdate();
+                    updateButton.Click += (sender, e) => PerformUpdate();
 
                     actionPanel.Children.Add(versionInfo);
                     actionPanel.Children.Add(updateButton);

@@ -64,8 +64,7 @@ public partial class AdminWindow : Window
         try
         {
             // 启用窗口投影
-            var windowInteropHelper = new System.Windows.Interop.WindowInteropHelper(this);
-            var hwnd = windowInteropHelper.Handle;
+            var hwnd = new System.Windows.Interop.WindowInteropHelper(this).Handle;
             var hwndSource = System.Windows.Interop.HwndSource.FromHwnd(hwnd);
             hwndSource.CompositionTarget.BackgroundColor = System.Windows.Media.Colors.Transparent;
 
