@@ -88,7 +88,7 @@ namespace ScreenMark
             try
             {
                 //超时1秒
-                info = ping.Send("hub.example", 1000);
+                info = ping.Send(官方_API接口, 1000);
             }
             catch (Exception)
             {
