@@ -518,7 +518,7 @@ namespace ScreenMark
         }
         private void OpenNewWindow()
         {
-            // 修改为打开设置窗口
+            // 打开设置窗口
             @set settingsWindow = new @set();
             settingsWindow.MainUI = this;
             settingsWindow.Topmost = true;
@@ -552,7 +552,6 @@ namespace ScreenMark
             }
             catch (Exception ex)
             {
-                // 添加错误处理
                 Debug.WriteLine($"移动水印时出错: {ex.Message}");
             }
         }

@@ -869,7 +869,7 @@ namespace ScreenMark
                 MainUI.全屏事件(true);
                 禁用UI(false);
 
-                SaveCurrentConfig(); // 关键：调用保存配置
+                SaveCurrentConfig(); // 保存配置
             }
         }
         private void CheckBox45_Checked(object sender, RoutedEventArgs e)
@@ -1209,7 +1209,6 @@ namespace ScreenMark
                         SampleTextBlock.Foreground = new System.Windows.Media.SolidColorBrush(color);
                     }
 
-                    // 新增配置项
                     显示PC用户名.IsChecked = config.ShowPcUsername;
                     显示IP.IsChecked = config.ShowIP;
                     显示MC地址.IsChecked = config.ShowMC;
@@ -1226,7 +1225,7 @@ namespace ScreenMark
                     使用背景.IsChecked = useBackground;
                     背景选项.SelectedIndex = config.BackgroundOption;
                     背景选项.IsEnabled = false;
-                    // 添加背景配置的应用
+                    // 应用背景配置
                     if (useBackground)
                     {
                         // 先解析 BackgroundColor 设置背景选项
@@ -1481,7 +1480,7 @@ namespace ScreenMark
 
                     string responseString = await response.Content.ReadAsStringAsync();
 
-                    // 添加调试输出
+                    // 调试输出
                     System.Diagnostics.Debug.WriteLine($"收到响应: {responseString}");
 
                     if (!response.IsSuccessStatusCode)

@@ -163,8 +163,6 @@ namespace ScreenMark.Update
             // 将样式添加到资源中
             this.Resources.Add("HighlightButtonStyle", highlightButtonStyle);
         }
-        #region 优化代码衔接UI界面
-
         /// <summary>
         /// Versions are compared as System.Version, so "1.10.0" sorts above "1.9.2", which a plain
         /// string sort would not do. A version string that fails to parse throws here, and
@@ -435,7 +433,6 @@ namespace ScreenMark.Update
                 VersionsContainer.Children.Add(card);
             }
         }
-        #endregion
 
         // 更新逻辑
         private void PerformUpdate()
@@ -536,7 +533,7 @@ namespace ScreenMark.Update
         }
 
         
-        // 添加窗口拖动功能
+        // 窗口拖动
         private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             // DragMove blocks until the button is released and throws if the left button is not
