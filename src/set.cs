@@ -35,7 +35,7 @@ namespace ScreenMark
         public string 图片水印路径 = "";
         public string 背景图片水印路径 = "";
         private double 大小 = 18;
-        public System.Windows.Media.Color BJColor;
+        public System.Windows.Media.Color 背景颜色;
         public double 旋转度 = 0;
         public bool gmai = false; // 是否为专业版
 
@@ -43,7 +43,7 @@ namespace ScreenMark
         private string primaryIp; // 存储 IP 地址
         private string simpleUsername; // 存储用户名
         private string simpleTXT = "捷键“Ctrl+Shift+o”设置水印"; // 存储水印文字
-        private string fankjl;
+        private string 上次反馈;
 
         public set()
         {
@@ -1233,7 +1233,7 @@ namespace ScreenMark
                         if (!string.IsNullOrEmpty(backgroundColor))
                         {
                             var bgColor = (Color)ColorConverter.ConvertFromString(backgroundColor);
-                            BJColor = bgColor; // 更新实例变量
+                            背景颜色 = bgColor; // 更新实例变量
                             背景颜色选择.SelectedColor = bgColor;
                             背景颜色T.Foreground = new System.Windows.Media.SolidColorBrush(bgColor);
                             背景颜色选择.Background = new System.Windows.Media.SolidColorBrush(bgColor);
@@ -1421,7 +1421,7 @@ namespace ScreenMark
 
         private void 反馈_Click(object sender, RoutedEventArgs e)
         {
-            if(平台反馈.Text == fankjl)
+            if(平台反馈.Text == 上次反馈)
             {
                 System.Windows.MessageBox.Show("您违规操作了，朋友！");
                 return;
@@ -1492,15 +1492,15 @@ namespace ScreenMark
 
                     if (result.success == true)
                     {
-                        fankjl = 平台反馈.Text;
-                        var fkresult = MessageBox.Show(
+                        上次反馈 = 平台反馈.Text;
+                        var 查看反馈 = MessageBox.Show(
                             "感谢您的反馈：\n\n" +
                             "我们将在最短的时间处理您的反馈和建议\n" +
                             "点击[确定]可查看您的反馈内容",
                             "提交成功",
                             MessageBoxButton.OKCancel,
                             MessageBoxImage.Information);
-                        if (fkresult == MessageBoxResult.OK)
+                        if (查看反馈 == MessageBoxResult.OK)
                         {
                             // 打开链接
                             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo

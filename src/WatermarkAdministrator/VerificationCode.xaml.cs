@@ -15,7 +15,7 @@ public partial class VerificationCode : Window
     public @set set;
     private static readonly Random _random = new Random();
 
-    public string dChars = "";
+    public string 验证码 = "";
 
     public VerificationCode()
     {
@@ -55,8 +55,8 @@ public partial class VerificationCode : Window
 
     private void VerificationCode_OnLoaded(object sender, RoutedEventArgs e)
     {
-        dChars = GenerateRandomString(4);
-        anqkl.Content = "请在输入框输入:" + dChars;
+        验证码 = GenerateRandomString(4);
+        anqkl.Content = "请在输入框输入:" + 验证码;
     }
 
     public static string GenerateRandomString(int length, string customChars = null)
@@ -98,7 +98,7 @@ public partial class VerificationCode : Window
     /// <param name="e"></param>
     private void 确定_Click(object sender, RoutedEventArgs e)
     {
-        if (dChars == srkTextBox.Text)
+        if (验证码 == srkTextBox.Text)
         {
             set.反馈();
             Close();
